@@ -1,5 +1,4 @@
 using System;
-using Utiliy.Logging.SupportCDFTracing;
 
 namespace LaunchProgressNotification
 {
@@ -34,7 +33,7 @@ namespace LaunchProgressNotification
                 }
                 catch (Exception ex)
                 {
-                    Tracer.WriteLine(Category.ErrorReportable, "CCM LaunchEx failed: " + ex.Message);
+                    Tracer.WriteLine(CdfTrace.Category.ErrorReportable, "CCM LaunchEx failed: " + ex.Message);
                     return 100;
                 }
             }

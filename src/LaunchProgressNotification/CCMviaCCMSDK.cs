@@ -3,9 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using Obrotro.FeatureFlagsWrapper;
-using CdfTrace = Utiliy.Logging.SupportCDFTracing;
 using ReceiversInstallPath = UtilityDotNet.CWAHelper;
-using Tracer = Utiliy.Logging.SupportCDFTracing.Tracer;
 
 namespace LaunchProgressNotification
 {

@@ -232,14 +232,14 @@ namespace LaunchProgressNotification
                 // Check if the absolute path actually exists
                 if (!System.IO.File.Exists(absolutePath))
                 {
-                    Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Failed to get absolute path for DiagnosticTool.exe. Relative path = " + diagnosticToolRelativePath);
+                    Tracer.WriteLine(CdfTrace.Category.Core, "Failed to get absolute path for DiagnosticTool.exe. Relative path = " + diagnosticToolRelativePath);
                     return;
                 }
                 RunWithShellExecute(absolutePath, null);
             }
             catch (Exception ex)
             {
-                Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Failed to collect logs. Exception: " + ex.Message);
+                Tracer.WriteLine(CdfTrace.Category.Core, "Failed to collect logs. Exception: " + ex.Message);
                 SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Failed to collect logs. Exception: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
             }
 
@@ -264,7 +264,7 @@ namespace LaunchProgressNotification
             }
             catch (Exception ex)
             {
-                Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message);
+                Tracer.WriteLine(CdfTrace.Category.Core, "ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message);
                 SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
             }
         }
@@ -284,7 +284,7 @@ namespace LaunchProgressNotification
             FixDetails = FixButtonVisibility == Visibility.Visible ? (!string.IsNullOrEmpty(RemedyDetails) ? RemedyDetails : LaunchErrorRemedyHandler.Instance.GetRemedyMessage(RemedyType)) :
                         (!string.IsNullOrEmpty(recommendationDetails) ? recommendationDetails : LaunchProgressNotification.Resources.ProgressNotificationResource.RecommendationDetails);
             CopyDetails = LaunchProgressNotification.Resources.ProgressNotificationResource.CopyDetails;
-            Platform = Utility.GetPlatform() + " | " + Utility.GetAppVersionString();
+            Platform = Shared.LasTelemetryParamsBuilder.GetOsType() + " | " + Utility.GetAppVersionString();
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace LaunchProgressNotification
                 System.Windows.Clipboard.SetText("{\n" +
                     "\tTransaction ID: " + transactionID + "\n" +
                     "\tResource: " + ResourceName + "\n" +
-                    "\tPlatform: " + Utility.GetPlatform() + "\n" +
+                    "\tPlatform: " + Shared.LasTelemetryParamsBuilder.GetOsType() + "\n" +
                     "\tApp Version: " + Utility.GetAppVersionString() + "\n" +
                     "\tError Message: " + ErrorDetails + "\n" +
                     "\tRecommendation: " + FixDetails + "\n" +

@@ -73,7 +73,7 @@ namespace LaunchProgressNotification
         /// </summary>
         public string LocalizedParameterValueForKey(string key)
         {
-            Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "LocalizedParameterValueForKey: Key - " + key);
+            Tracer.WriteLine(CdfTrace.Category.Core, "LocalizedParameterValueForKey: Key - " + key);
             return string.Empty;
         }
     }

@@ -9,12 +9,12 @@ namespace LaunchProgressNotification
     {
         public void ReportErrorMappingFound(string errorCode, string domain)
         {
-            Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Error mapping found for code: " + errorCode + " in domain: " + domain);
+            Tracer.WriteLine(CdfTrace.Category.Core, "Error mapping found for code: " + errorCode + " in domain: " + domain);
         }
 
         public void ReportErrorMappingNotFound(string errorCode, string domain)
         {
-            Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Error mapping not found for code: " + errorCode + " in domain: " + domain);
+            Tracer.WriteLine(CdfTrace.Category.Core, "Error mapping not found for code: " + errorCode + " in domain: " + domain);
         }
     }
     /// <summary>
@@ -27,7 +27,7 @@ namespace LaunchProgressNotification
 
         public ErrorMapper()
         {
-            Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Creating error mapper instance...");
+            Tracer.WriteLine(CdfTrace.Category.Core, "Creating error mapper instance...");
 
             // Initialize required delegates
             var localizationDelegate = new LocalizationParameterDelegate();
@@ -48,21 +48,21 @@ namespace LaunchProgressNotification
         {
             try
             {
-                Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, $"Getting store front error details for code: {errorCode}");
+                Tracer.WriteLine(CdfTrace.Category.Core, $"Getting store front error details for code: {errorCode}");
                 
                 string errorDetails = string.Empty;
                 errorDetails = errorMapper.GetStoreFrontErrorDetails(errorCode);
                 
                 if (string.IsNullOrEmpty(errorDetails))
                 {
-                    Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "No error details found for code: " + errorCode);
+                    Tracer.WriteLine(CdfTrace.Category.Core, "No error details found for code: " + errorCode);
                 }
 
                 return errorDetails;
             }
             catch (System.Exception ex)
             {
-                Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.ErrorReportable, "Error getting store front error details: " + ex.Message);
+                Tracer.WriteLine(CdfTrace.Category.ErrorReportable, "Error getting store front error details: " + ex.Message);
                 SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting store front error details: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
                 return string.Empty;
             }
@@ -87,14 +87,14 @@ namespace LaunchProgressNotification
                     
                     if (!string.IsNullOrEmpty(errorInfoStr))
                     {
-                        Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.Core, "Parsing error details for code: " + item.ComponentErrorCode + "\n ErrorDetails : " + errorInfoStr);
+                        Tracer.WriteLine(CdfTrace.Category.Core, "Parsing error details for code: " + item.ComponentErrorCode + "\n ErrorDetails : " + errorInfoStr);
                         errorInfo = ErrorInfoParser.Parse(errorInfoStr);
                     }
                 }
             }
             catch (System.Exception ex)
             {
-                Utiliy.Logging.SupportCDFTracing.Tracer.WriteLine(Utiliy.Logging.SupportCDFTracing.Category.ErrorReportable, "Error getting error info: " + ex.Message);
+                Tracer.WriteLine(CdfTrace.Category.ErrorReportable, "Error getting error info: " + ex.Message);
                 SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting error info: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
                 errorInfo = null;
             }

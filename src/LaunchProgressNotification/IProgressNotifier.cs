@@ -1,18 +1,13 @@
 using Analytics;
 using CDFControlCS;
-using cdflogCLI;
-using libgacsCLI;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using UtilityDotNet;
 using LaunchProgressNotification;
-using ErrorMapping;
 using LibGacsClientService.Net;
 using LaunchFailed;
-using AuthOrchestrator;
-using AuthOrchestratorMessages;
 using Tracer = LaunchProgressNotification.Tracer;
 using static LibGacsClientService.Net.AnalyticsSettingsHelper;
 

@@ -1,7 +1,5 @@
 using Analytics;
-using cdflogCLI;
 using LibGacsClientService.Net;
-using LibGacsClientService.Net.Helpers;
 using System;
 using System.IO.Pipes;
 using System.Security.Principal;

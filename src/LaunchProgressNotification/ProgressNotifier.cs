@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using CtxUtils.CLI;
 using LaunchProgressNotification.Resources;
 
 namespace LaunchProgressNotification

@@ -4,7 +4,6 @@ using System.Runtime.Versioning;
 using CtxLogFileService.Cli;
 using CtxNetworkingCli;
 using CtxUtilsCli;
-using libctxutilsWinDotNet;
 
 namespace LaunchProgressNotification;
 

@@ -1,17 +1,14 @@
 using Analytics;
 using CDFControlCS;
-using libgacsCLI;
 using LibGacsClientService.Net;
 using LaunchFailed;
 using SentryCrashReportingHelper;
-using LibGacsClientService.Net.Helpers;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Management;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using UtilityDotNet;
@@ -182,7 +179,7 @@ namespace LaunchProgressNotification
         public static void TraceAndAddBreadCrumb(string message)
         {
             Tracer.WriteLine(CdfTrace.Category.Info, message);
-            SentryCrashReporting.AddBreadCrumb(message, Category, SentryCrashReporting.BreadcrumbLevel.Info);
+            SentryCrashReporting.AddBreadCrumb(message, Category, SentryCrashReporting.BreadcrumbLevel.info);
         }
         // Helper method to extract ErrorTitle and errorCode
         public static void ExtractErrorCodes(string errorCode, ref string errorTitle, ref string eCode)
@@ -206,7 +203,7 @@ namespace LaunchProgressNotification
         /// Builds a typed exception and lower-cased tags for one failed launch; returns without
         /// sending when progressInfo, errorCode or transactionId is null.
         /// </summary>
-        public static void SendEventToSentry(ProgressInfo progressInfo, string transactionId, string errorCode, string errorMessage)
+        public static void SendEventToSentry(ProgressInfo progressInfo, string transactionId, string errorCode, string errorMessage = null)
         {
             if (progressInfo == null)
             {
