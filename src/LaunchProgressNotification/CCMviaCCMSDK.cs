@@ -220,10 +220,10 @@ namespace LaunchProgressNotification
 
         /// <summary>
         /// A null native pointer becomes an empty string, so consumers never get null. Non-null
-        /// pointers are read as null-terminated ANSI strings.
+        /// pointers are read as null-terminated wide strings.
         /// </summary>
         private static string PtrToStringOrEmpty(IntPtr ptr) =>
-            ptr == IntPtr.Zero ? string.Empty : Marshal.PtrToStringAnsi(ptr);
+            ptr == IntPtr.Zero ? string.Empty : Marshal.PtrToStringUni(ptr);
 
         /// <summary>
         /// Handles three event IDs: log server data, telemetry and session reconnect. Any other ID

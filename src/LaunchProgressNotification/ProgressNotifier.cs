@@ -68,6 +68,7 @@ namespace LaunchProgressNotification
             if (isProd)
             {
                 Tracer.InitAOL();
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => Tracer.StopAOL();
                 LibGacsClientService.Net.GacsClientService.Init(null, "", true);
 
                 // The assembly resolver is attached before Sentry, analytics and CCM are set up,
@@ -356,10 +357,9 @@ namespace LaunchProgressNotification
                 if (!string.IsNullOrWhiteSpace(message) && !string.Equals(message.Trim(), item.ResourceName.Trim(), StringComparison.OrdinalIgnoreCase))
                     item.LaunchStatusMessage = message;
 
-                // This assignment always runs after the conditional one above, so whatever message
-                // set LaunchStatusMessage is overwritten by messageDetail, including when
-                // messageDetail is null or empty.
-                item.LaunchStatusMessage = messageDetail;
+                // The detail always replaces LaunchStatusDetails, including when it is null or
+                // empty.
+                item.LaunchStatusDetails = messageDetail;
 
                 Tracer.WriteLine(CdfTrace.Category.LaunchProgressNotification, $"Update progress: {transactionID}, Message: {message}, MessageDetails: {messageDetail}");
                 SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Update status of " + transactionID + ", MessageDetails: " + messageDetail);
