@@ -5,32 +5,32 @@ using LaunchProgressNotification;
 namespace LaunchHost;
 
 /// <summary>
-/// Does what the native launcher does: creates the notifier, registers its callbacks as function
-/// pointers, reports two launches, and runs the dispatcher that the toast window needs.
+/// Does what the native launcher does: creates the notifier, registers its callbacks as native
+/// function pointers, reports two launches, and runs the dispatcher that the toast window needs.
 /// </summary>
-internal static class Program
+internal static unsafe class Program
 {
-    [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Unicode)]
-    private delegate void LaunchCompleteCallback([MarshalAs(UnmanagedType.LPWStr)] string transactionID, [MarshalAs(UnmanagedType.LPWStr)] string errorDetails);
+    // Native entry points: unlike a pointer made from a delegate, they stay valid for the whole
+    // process and reach the notifier as plain function pointers.
+    [UnmanagedCallersOnly]
+    private static void OnLaunchComplete(IntPtr transactionID, IntPtr errorDetails) =>
+        Console.WriteLine($"Launch complete: {Marshal.PtrToStringUni(transactionID)} {Marshal.PtrToStringUni(errorDetails)}");
 
-    [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Unicode)]
-    private delegate void AbortLaunchCallback([MarshalAs(UnmanagedType.LPWStr)] string transactionID);
+    [UnmanagedCallersOnly]
+    private static void OnAbortLaunch(IntPtr transactionID) =>
+        Console.WriteLine($"Abort launch: {Marshal.PtrToStringUni(transactionID)}");
 
-    [UnmanagedFunctionPointer(CallingConvention.Winapi, CharSet = CharSet.Unicode)]
-    private delegate void FixButtonClickedCallback([MarshalAs(UnmanagedType.LPWStr)] string transactionID, [MarshalAs(UnmanagedType.LPWStr)] string remedyDetails);
-
-    // Held in static fields, so the function pointers stay valid for as long as the process runs.
-    private static readonly LaunchCompleteCallback onLaunchComplete = (transactionID, errorDetails) => Console.WriteLine($"Launch complete: {transactionID} {errorDetails}");
-    private static readonly AbortLaunchCallback onAbortLaunch = transactionID => Console.WriteLine($"Abort launch: {transactionID}");
-    private static readonly FixButtonClickedCallback onFixButtonClicked = (transactionID, remedyDetails) => Console.WriteLine($"Fix: {transactionID} {remedyDetails}");
+    [UnmanagedCallersOnly]
+    private static void OnFixButtonClicked(IntPtr transactionID, IntPtr remedyDetails) =>
+        Console.WriteLine($"Fix: {Marshal.PtrToStringUni(transactionID)} {Marshal.PtrToStringUni(remedyDetails)}");
 
     [STAThread]
     private static void Main()
     {
         IProgressNotifier notifier = new ProgressNotifier();
-        notifier.RegisterLaunchCompleteHandler(Marshal.GetFunctionPointerForDelegate(onLaunchComplete));
-        notifier.RegisterLaunchAbortHandler(Marshal.GetFunctionPointerForDelegate(onAbortLaunch));
-        notifier.RegisterFixButtonHandler(Marshal.GetFunctionPointerForDelegate(onFixButtonClicked));
+        notifier.RegisterLaunchCompleteHandler((IntPtr)(delegate* unmanaged<IntPtr, IntPtr, void>)&OnLaunchComplete);
+        notifier.RegisterLaunchAbortHandler((IntPtr)(delegate* unmanaged<IntPtr, void>)&OnAbortLaunch);
+        notifier.RegisterFixButtonHandler((IntPtr)(delegate* unmanaged<IntPtr, IntPtr, void>)&OnFixButtonClicked);
 
         notifier.NotifyLaunch("transaction-1", "Desktop", string.Empty);
         notifier.NotifyLaunch("transaction-2", "Calculator", string.Empty);
