@@ -6,9 +6,9 @@ namespace Shared;
 
 /// <summary>
 /// Redacting logger decorator for ctxlogfileservice. Every level's message goes through two
-/// ordered transforms before it reaches the inner logger: (a) the token after any
-/// "Destination:" label is replaced with &lt;redacted&gt;, then (b) any literal occurrence of
-/// the secret handed in is replaced with &lt;redacted&gt;. The rest of the message is kept.
+/// ordered transforms before it reaches the inner logger: (a) any literal occurrence of the
+/// secret handed in is replaced with &lt;redacted&gt;, then (b) the token after any
+/// "Destination:" label is replaced with &lt;redacted&gt;. The rest of the message is kept.
 /// </summary>
 [SupportedOSPlatform("windows")]
 internal sealed class LasRedactingLoggerDelegate : ICtxUtilsLoggerDelegateCli
@@ -39,14 +39,14 @@ internal sealed class LasRedactingLoggerDelegate : ICtxUtilsLoggerDelegateCli
             return message!;
         }
 
-        // The destination token is cut first; any remaining literal occurrence of the secret is
-        // replaced afterwards.
-        var cut = DestinationTail.Replace(message, "Destination: " + Placeholder);
+        // The secret is replaced first, so a secret with whitespace in it is still found whole
+        // after a Destination label; the destination token is cut afterwards.
         // An empty secret is skipped, because replacing an empty string would throw; matching is
         // ordinal and case-sensitive.
-        return string.IsNullOrEmpty(_secret)
-            ? cut
-            : cut.Replace(_secret, Placeholder, StringComparison.Ordinal);
+        var cut = string.IsNullOrEmpty(_secret)
+            ? message
+            : message.Replace(_secret, Placeholder, StringComparison.Ordinal);
+        return DestinationTail.Replace(cut, "Destination: " + Placeholder);
     }
 
     /// <summary>

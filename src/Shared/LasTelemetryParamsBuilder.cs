@@ -423,8 +423,16 @@ internal static class LasTelemetryParamsBuilder
         try
         {
             // The status is checked below; the join type is read regardless of whether this call
-            // succeeded.
-            var aadStatus = NativeMethods.NetGetAadJoinInformation(null, out aadJoinInfo);
+            // succeeded, or whether Windows has it at all (before Windows 10 it does not).
+            int aadStatus;
+            try
+            {
+                aadStatus = NativeMethods.NetGetAadJoinInformation(null, out aadJoinInfo);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                aadStatus = -1;
+            }
 
             // The return code is ignored; on failure bufferType stays 0 and the switch yields
             // "none".

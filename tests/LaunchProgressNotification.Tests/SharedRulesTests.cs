@@ -40,6 +40,9 @@ public class SharedRulesTests
         Assert.Equal("connect Destination: <redacted> ticket <redacted> done",
             logger.Redact("connect destination:  https://gw.example.com ticket sta-secret done"));
         Assert.Equal("ticket sta-secret", new LasRedactingLoggerDelegate(null, string.Empty).Redact("ticket sta-secret"));
+        // A secret with whitespace in it, right after the label, is cut whole.
+        Assert.Equal("Destination: <redacted> done",
+            new LasRedactingLoggerDelegate(null, "sta secret").Redact("Destination: sta secret done"));
     }
 
     [Fact]
