@@ -120,11 +120,13 @@ namespace LaunchProgressNotification
             {
                 key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Obrotro\Install\ICA Client");
                 strInstallPath = getPath(key);
+                key?.Dispose();
                 // If HKLM typical will be 32-bit path. To switch to the 64-bit CCM SDK try the HKCU
                 if (string.IsNullOrEmpty(strInstallPath))
                 {
                     key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Obrotro\Install\ICA Client");
                     strInstallPath = getPath(key);
+                    key?.Dispose();
                 }
 
             }
@@ -341,10 +343,10 @@ namespace LaunchProgressNotification
                             };
                             // ArgumentList quotes each entry, so the JSON payload reaches
                             // SelfService.exe as one argument even with spaces or quotes in it.
-                            // The started process is not awaited.
+                            // The started process is not awaited; only its handle is released.
                             startInfo.ArgumentList.Add("-acrsrreconnect");
                             startInfo.ArgumentList.Add(payload);
-                            Process.Start(startInfo);
+                            Process.Start(startInfo)?.Dispose();
                         }
                         else
                         {

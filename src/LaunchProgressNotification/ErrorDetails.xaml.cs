@@ -216,8 +216,8 @@ namespace LaunchProgressNotification
         }
 
         /// <summary>
-        /// GetFullPath resolves the relative path against the current working directory, not the
-        /// executable's folder. If the tool is missing there, nothing starts and only a trace is
+        /// GetFullPath resolves the relative path against this assembly's folder, whatever the
+        /// working directory. If the tool is missing there, nothing starts and only a trace is
         /// written.
         /// </summary>
         public void CollectLogs(object o)
@@ -227,7 +227,8 @@ namespace LaunchProgressNotification
                 string diagnosticToolRelativePath = @".\DiagnosticTools\DiagnosticTool.exe";
 
                 // Get absolute path from relative path
-                string absolutePath = System.IO.Path.GetFullPath(diagnosticToolRelativePath);
+                string absolutePath = System.IO.Path.GetFullPath(diagnosticToolRelativePath,
+                    System.IO.Path.GetDirectoryName(typeof(ErrorDetails).Assembly.Location)!);
 
                 // Check if the absolute path actually exists
                 if (!System.IO.File.Exists(absolutePath))
@@ -260,7 +261,7 @@ namespace LaunchProgressNotification
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal
                 };
 
-                System.Diagnostics.Process.Start(startInfo);
+                System.Diagnostics.Process.Start(startInfo)?.Dispose();
             }
             catch (Exception ex)
             {

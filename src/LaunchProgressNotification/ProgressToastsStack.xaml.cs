@@ -85,14 +85,17 @@ namespace LaunchProgressNotification
             ContentRendered += new EventHandler(ProgressToastsStack_ContentRendered);
 
             // WorkArea changes when the taskbar moves or the resolution changes, and the window is
-            // re-pinned to the new corner.
-            SystemParameters.StaticPropertyChanged += (sender, args) =>
+            // re-pinned to the new corner. The handler is removed when the window closes, so the
+            // static event does not keep a closed window alive.
+            PropertyChangedEventHandler workAreaChanged = (sender, args) =>
             {
                 if (args.PropertyName == "WorkArea")
                 {
                     OnScreenSizeChanged();
                 }
             };
+            SystemParameters.StaticPropertyChanged += workAreaChanged;
+            Closed += (s, e) => SystemParameters.StaticPropertyChanged -= workAreaChanged;
 
             // Screen DPI, read once, is the baseline for later rescaling. The int cast drops any
             // fractional part.

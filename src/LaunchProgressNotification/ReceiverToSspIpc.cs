@@ -45,6 +45,7 @@ namespace LaunchProgressNotification
                 {
                     if (client == null || !client.IsConnected)
                     {
+                        client?.Dispose();
                         client = new NamedPipeClientStream(
                                          serverName: ".",
                                          pipeName: "ReceiverToSspNamedPipe-B975DEC8-A3B8-442F-B9BF-78A827ADDAAC",
@@ -60,8 +61,8 @@ namespace LaunchProgressNotification
                     
                     writer.WriteLine(serializedUpdateMessage);
                     Tracer.WriteLine(CdfTrace.Category.Method, "Message sent from Receiver to SSP: " + serializedUpdateMessage);
-                    client.WaitForPipeDrain();
                     writer.Flush();
+                    client.WaitForPipeDrain();
                 }
             }
             catch (Exception e)
@@ -74,7 +75,7 @@ namespace LaunchProgressNotification
                 // the connection.
                 if (disconnect)
                 {
-                    client?.Dispose();
+                    lock (_lock) client?.Dispose();
                     Tracer.WriteLine(CdfTrace.Category.Method, "Receiver client instance disposed off successfully.");
                 }
             }

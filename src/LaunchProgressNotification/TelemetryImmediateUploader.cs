@@ -184,13 +184,14 @@ internal sealed class TelemetryImmediateUploader : IDisposable
     }
 
     /// <summary>
-    /// Unhooks the reset handler before dropping the client, so events from the old client no
+    /// Unhooks the reset handler before disposing the client, so events from the old client no
     /// longer reach this instance.
     /// </summary>
     private void ReleaseSocksHttpClient()
     {
         if (socksHttpClient == null) return;
         socksHttpClient.OnConnectionResetRequired -= OnSocksConnectionResetRequired;
+        socksHttpClient.Dispose();
         socksHttpClient = null;
         configuredStaTicket = null;
         configuredSocksServerUrl = null;

@@ -85,6 +85,8 @@ namespace LaunchProgressNotification
                     }
                     else
                     {
+                        // The started session is stopped, since StopAOL skips it.
+                        AoLog.CtxAoLogStop();
                         WriteLine(CdfTrace.Category.SysFault, $"AoLog.CtxAoLogEnableProvider() failed with Error {ret:X8}");
                     }
                 }
@@ -131,13 +133,13 @@ namespace LaunchProgressNotification
         }
 
         /// <summary>
-        /// The debug copy goes out at Debug severity but the AOL copy at Error, so every WriteLine
-        /// also reaches the AotListener provider.
+        /// Both copies go out at Debug severity, so a WriteLine does not reach the AotListener
+        /// provider, which takes only Error.
         /// </summary>
         public static void WriteLine(CdfTrace.Category errType, string message)
         {
             Cdf.Trace(errType, CdfTrace.SeverityLevel.Debug, message);
-            AOLRecordTrace(errType, CdfTrace.SeverityLevel.Error, message);
+            AOLRecordTrace(errType, CdfTrace.SeverityLevel.Debug, message);
         }
 
         /// <summary>
@@ -196,7 +198,7 @@ namespace LaunchProgressNotification
             // points (AOLog methods, all of which use Error severity) are written to AOL/RTP via this GUID — debug traces go only to logbroker.log.
             if (AotListenerCdf != null && AotListenerCdf.Enabled && level == CdfTrace.SeverityLevel.Error)
             {
-                // Because every shown caller passes Error, this branch runs for all AOL writes.
+                // The AOLog methods pass Error, so this branch runs for their writes alone.
                 AotListenerCdf.Trace(category, level, message);
             }
         }

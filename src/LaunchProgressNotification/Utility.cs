@@ -133,12 +133,12 @@ namespace LaunchProgressNotification
                 }
                 else
                 {
-                    // A missing Sentry.dll is only traced, since adding a breadcrumb needs Sentry
-                    // itself and would re-enter this resolver.
-                    if (!dllFileName.Equals("Sentry.dll"))
+                    // A missing crash-reporting assembly is only traced, since adding a breadcrumb
+                    // needs Sentry and its helper and would re-enter this resolver.
+                    if (!receiverInstallationPath.Equals(dlltoPathMap["Sentry.dll"]))
                         Utility.TraceAndAddBreadCrumb("Dazzle Resolver file not found : " + resolverPath);
                     else
-                        Tracer.WriteLine(CdfTrace.Category.SysFault, "Resolver file(Sentry.dll) not found");
+                        Tracer.WriteLine(CdfTrace.Category.SysFault, "Resolver file(" + dllFileName + ") not found");
                 }
             }
             catch (Exception e)

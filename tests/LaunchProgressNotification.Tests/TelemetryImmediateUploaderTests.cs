@@ -38,6 +38,31 @@ public class TelemetryImmediateUploaderTests
     }
 
     [Fact]
+    public async Task UploadImmediate_WithoutTheGatewayAnyMore_DisposesTheGatewayClient()
+    {
+        var gatewayListener = new TcpListener(IPAddress.Loopback, 0);
+        gatewayListener.Start();
+        string gateway = $"http://127.0.0.1:{((IPEndPoint)gatewayListener.LocalEndpoint).Port}";
+        var uploader = new TelemetryImmediateUploader();
+
+        uploader.UploadImmediate(gateway + "/telemetry/", "storefront-ticket", "sta-ticket", gateway);
+        using TcpClient connection = await gatewayListener.AcceptTcpClientAsync();
+        NetworkStream stream = connection.GetStream();
+        var buffer = new byte[8192];
+        Assert.True(await stream.ReadAsync(buffer) > 0);
+        await stream.WriteAsync("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"u8.ToArray());
+
+        uploader.UploadImmediate(gateway + "/telemetry/", "storefront-ticket", string.Empty, string.Empty);
+
+        // Disposing the old gateway client closes its connection; a kept client holds it open.
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        while (await stream.ReadAsync(buffer, timeout.Token) > 0)
+        {
+        }
+        gatewayListener.Stop();
+    }
+
+    [Fact]
     public async Task UploadImmediate_WithoutUrlOrTicket_SendsNothing()
     {
         using HttpListener listener = StartListener(out string url);
