@@ -43,10 +43,10 @@ internal sealed class LasRedactingLoggerDelegate : ICtxUtilsLoggerDelegateCli
         // after a Destination label; the destination token is cut afterwards.
         // An empty secret is skipped, because replacing an empty string would throw; matching is
         // ordinal and case-sensitive.
-        var cut = string.IsNullOrEmpty(_secret)
+        var withoutSecret = string.IsNullOrEmpty(_secret)
             ? message
             : message.Replace(_secret, Placeholder, StringComparison.Ordinal);
-        return DestinationTail.Replace(cut, "Destination: " + Placeholder);
+        return DestinationTail.Replace(withoutSecret, "Destination: " + Placeholder);
     }
 
     /// <summary>
