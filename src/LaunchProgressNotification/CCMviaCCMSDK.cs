@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using Obrotro.FeatureFlagsWrapper;
-using ReceiversInstallPath = UtilityDotNet.CWAHelper;
 
 namespace LaunchProgressNotification
 {
@@ -330,10 +329,10 @@ namespace LaunchProgressNotification
                         };
                         string payload = Newtonsoft.Json.JsonConvert.SerializeObject(reconnectData);
 
-                        var installPath = new ReceiversInstallPath();
+                        var cwaHelper = new UtilityDotNet.CWAHelper();
                         // GetClientInstallPath must end with a separator, because the relative
                         // path is appended directly.
-                        string selfServiceExe = installPath.GetClientInstallPath() + @"SelfServicePlugin\SelfService.exe";
+                        string selfServiceExe = cwaHelper.GetClientInstallPath() + @"SelfServicePlugin\SelfService.exe";
 
                         if (File.Exists(selfServiceExe))
                         {
