@@ -32,11 +32,11 @@ namespace LaunchProgressNotification
             };
 
             string serializedUpdateMessage = JsonConvert.SerializeObject(updateRequestMessage);
-            CommunicateWithUpdaterService(serializedUpdateMessage, messageType.Equals(ReceiverSspIpcMessageType.SessionLaunchComplete));
+            CommunicateWithSsp(serializedUpdateMessage, messageType.Equals(ReceiverSspIpcMessageType.SessionLaunchComplete));
         }
 
 
-        private void CommunicateWithUpdaterService(string serializedUpdateMessage, bool disconnect)
+        private void CommunicateWithSsp(string serializedUpdateMessage, bool disconnect)
         {
             try
             {
