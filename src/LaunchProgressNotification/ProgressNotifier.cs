@@ -443,7 +443,7 @@ namespace LaunchProgressNotification
                 // The launch-complete callback goes out before the toast lookup, so the caller is
                 // told the outcome even when no toast exists for this transaction or the error is
                 // later ignored under persistent ICA.
-                SendLaunchCompleteCompleteCallback(transactionID, errorMessage, errorCode);
+                SendLaunchCompleteCallback(transactionID, errorMessage, errorCode);
                 Tracer.WriteLine(CdfTrace.Category.LaunchProgressNotification, $"Notify Launch Error: {transactionID}, {resourceName}, {errorTitle}, {errorMessage}");
                 if (toastTimeOutTimers.ContainsKey(transactionID))
                 {
@@ -534,7 +534,7 @@ namespace LaunchProgressNotification
         /// <summary>
         /// Creates the ErrorCode based on the input given
         /// </summary>
-        private void SendLaunchCompleteCompleteCallback(string transactionID, string errorMessage, string errorCode)
+        private void SendLaunchCompleteCallback(string transactionID, string errorMessage, string errorCode)
         {
             try
             {
@@ -544,7 +544,7 @@ namespace LaunchProgressNotification
                 var item = ProgressNotifications.FirstOrDefault(x => x.TransactionID == transactionID);
                 if (item == null)
                 {
-                    Utility.TraceAndAddBreadCrumb($"SendLaunchCompleteCompleteCallback: {transactionID} not found.");
+                    Utility.TraceAndAddBreadCrumb($"SendLaunchCompleteCallback: {transactionID} not found.");
                 }
                 else
                 {
@@ -559,16 +559,16 @@ namespace LaunchProgressNotification
                     }
                     else if (IsShieldLaunchError(errorMessage))
                     {
-                        string[] temp = item.IntermediateErrorCode.Split('|');
+                        string[] shieldErrorParts = item.IntermediateErrorCode.Split('|');
                         // Shield launch error is in the format "ERROR code|Error message|Error title|Recommendation|Remedy|component|Component error code"
-                        if (temp.Length >= 7)
+                        if (shieldErrorParts.Length >= 7)
                         {
-                            Utility.ExtractErrorCodes(temp[0], ref errorCodeToSendToWorkspace, ref errorCodeToSendFromLPN);
+                            Utility.ExtractErrorCodes(shieldErrorParts[0], ref errorCodeToSendToWorkspace, ref errorCodeToSendFromLPN);
                             // If the error code extracted from the shield message starts with prelaunch error then error json should contain ERROR container with
                             // error code and error message as shield error message.
                             if (errorCodeToSendFromLPN.ToLowerInvariant().Contains("prelaunch"))
                             {
-                                errorJson = CreateErrorDetailsJson("Failure", errorCodeToSendToWorkspace, temp[1]);
+                                errorJson = CreateErrorDetailsJson("Failure", errorCodeToSendToWorkspace, shieldErrorParts[1]);
                             }
                             else
                             {
@@ -585,7 +585,7 @@ namespace LaunchProgressNotification
             }
             catch (Exception ex)
             {
-                Tracer.WriteLine(CdfTrace.Category.Error, "SendLaunchCompleteCompleteCallback: " + transactionID + " threw error : " + ex.Message);
+                Tracer.WriteLine(CdfTrace.Category.Error, "SendLaunchCompleteCallback: " + transactionID + " threw error : " + ex.Message);
                 SentryCrashReportingHelper.SentryCrashReporting.CaptureExceptionWithScope(ex, ex.ToString());
                 // When building the JSON fails, the callback is still invoked with an empty string
                 // so the caller is not left waiting on this transaction.
@@ -646,19 +646,19 @@ namespace LaunchProgressNotification
         {
             try
             {
-                // Layout assumed below, for example "ERR|msg|title|rec|remedy|comp|42": temp[0] is
-                // the code, temp[1] the message, temp[2] the title, temp[3] the recommendation,
-                // temp[4] the remedy, temp[5] the component and temp[6] the component code.
-                string[] temp = item.IntermediateErrorCode.Split('|');
+                // Layout assumed below, for example "ERR|msg|title|rec|remedy|comp|42": part 0 is the
+                // code, 1 the message, 2 the title, 3 the recommendation, 4 the remedy, 5 the
+                // component and 6 the component code.
+                string[] shieldErrorParts = item.IntermediateErrorCode.Split('|');
                 // Overwrite the Errorcode always, if Shield sends a generic error code
                 item.IntermediateErrorCode = errorCode;
                 // Shield launch error is in the format "ERROR code|Error message|Error title|Recommendation|Remedy|component|Component error code"
-                if (temp.Length >= 7)
+                if (shieldErrorParts.Length >= 7)
                 {
                     string component = item.ErrorComponent;
                     string componentErrorCode = item.ComponentErrorCode;
-                    item.ErrorComponent = temp[5];
-                    item.ComponentErrorCode = temp[6];
+                    item.ErrorComponent = shieldErrorParts[5];
+                    item.ComponentErrorCode = shieldErrorParts[6];
                     ErrorInfo e = errorMapper?.GetErrorInfo(item);
                     // ErrorComponent and ComponentErrorCode hold the Shield values only for the
                     // GetErrorInfo lookup. The item's own values are put back afterwards so later
@@ -669,12 +669,12 @@ namespace LaunchProgressNotification
                     {
                         item.eDetails.RemedyDetails = e.RemediationInfo;
                         SetRemedyAndRecommendationForTheError(item.TransactionID, e.RecommendationMessage, e.RemediationAction);
-                        item.SetErrorState(e.ErrorMessage, temp[2], errorCode, item.StoreUrl, e.RecommendationMessage);
+                        item.SetErrorState(e.ErrorMessage, shieldErrorParts[2], errorCode, item.StoreUrl, e.RecommendationMessage);
                     }
                     else
                     {
-                        SetRemedyAndRecommendationForTheError(item.TransactionID, temp[3], temp[4]);
-                        item.SetErrorState(temp[1], temp[2], temp[0], item.StoreUrl, temp[3]);
+                        SetRemedyAndRecommendationForTheError(item.TransactionID, shieldErrorParts[3], shieldErrorParts[4]);
+                        item.SetErrorState(shieldErrorParts[1], shieldErrorParts[2], shieldErrorParts[0], item.StoreUrl, shieldErrorParts[3]);
                     }
                     Tracer.WriteLine(CdfTrace.Category.Error, "Successfully processed Shield Error Message");
                     return true;
