@@ -43,7 +43,7 @@ namespace LaunchProgressNotification
         void RegisterFixButtonHandler(IntPtr functionPtr); //not used
 
         // Custom APIs
-        void TrackErrorCodeFortheStore(string transactionID, string errorCode, string errorUrl); //not used
+        void TrackErrorCodeFortheStore(string transactionID, string errorCode, string storeDetails); //not used
 
         void AddBreadCrumb(string transactionID, string breadCrumb); //not used
 

@@ -52,9 +52,9 @@ namespace LaunchProgressNotification
             // FixIssueRequested is read at invoke time, so handlers added after construction still
             // fire.
             eDetails.CloseButtonVisibilityRequested += (visibility) => CloseButtonVisibility = visibility;
-            eDetails.FixIssueRequested += (transactionId, o, remedyType) =>
+            eDetails.FixIssueRequested += (transactionId, resourceName, remedyType) =>
                     {
-                        this.FixIssueRequested?.Invoke(transactionId, o, remedyType);
+                        this.FixIssueRequested?.Invoke(transactionId, resourceName, remedyType);
                     };
         }
 
