@@ -241,7 +241,7 @@ namespace LaunchProgressNotification
             catch (Exception ex)
             {
                 Tracer.WriteLine(CdfTrace.Category.Core, "Failed to collect logs. Exception: " + ex.Message);
-                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Failed to collect logs. Exception: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
+                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Failed to collect logs. Exception: " + ex.Message, Utility.Category, SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
             }
 
         }
@@ -266,7 +266,7 @@ namespace LaunchProgressNotification
             catch (Exception ex)
             {
                 Tracer.WriteLine(CdfTrace.Category.Core, "ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message);
-                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
+                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("ShellExecute failed for process path " + executablePath + ". Exception: " + ex.Message, Utility.Category, SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.info);
             }
         }
 

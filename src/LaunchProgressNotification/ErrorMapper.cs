@@ -50,8 +50,7 @@ namespace LaunchProgressNotification
             {
                 Tracer.WriteLine(CdfTrace.Category.Core, $"Getting store front error details for code: {errorCode}");
                 
-                string errorDetails = string.Empty;
-                errorDetails = errorMapper.GetStoreFrontErrorDetails(errorCode);
+                string errorDetails = errorMapper.GetStoreFrontErrorDetails(errorCode);
                 
                 if (string.IsNullOrEmpty(errorDetails))
                 {
@@ -63,7 +62,7 @@ namespace LaunchProgressNotification
             catch (System.Exception ex)
             {
                 Tracer.WriteLine(CdfTrace.Category.ErrorReportable, "Error getting store front error details: " + ex.Message);
-                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting store front error details: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
+                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting store front error details: " + ex.Message, Utility.Category, SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
                 return string.Empty;
             }
         }
@@ -95,7 +94,7 @@ namespace LaunchProgressNotification
             catch (System.Exception ex)
             {
                 Tracer.WriteLine(CdfTrace.Category.ErrorReportable, "Error getting error info: " + ex.Message);
-                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting error info: " + ex.Message, "Receiver-Launch", SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
+                SentryCrashReportingHelper.SentryCrashReporting.AddBreadCrumb("Error getting error info: " + ex.Message, Utility.Category, SentryCrashReportingHelper.SentryCrashReporting.BreadcrumbLevel.error);
                 errorInfo = null;
             }
 

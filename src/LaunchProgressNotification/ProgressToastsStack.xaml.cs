@@ -330,7 +330,7 @@ namespace LaunchProgressNotification
         }
 
         // COM interface exposing the ITaskbarList methods
-        [ComImport, Guid("56FDF342-FD6D-11d0-958A-006097C9A090"),
+        [ComImport, Guid(TaskbarListInterfaceGuid),
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown),
         System.Security.SecurityCritical,
         System.Security.SuppressUnmanagedCodeSecurity]
